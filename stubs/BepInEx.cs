@@ -12,16 +12,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public BepInPlugin(string guid, string name, string version)
-        {
-            GUID = guid;
-            Name = name;
-            Version = version;
-        }
+        public BepInPlugin(string guid, string name, string version) => Name = name;
 
-        public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     public static class Paths

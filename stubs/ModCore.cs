@@ -2,6 +2,7 @@
 // (Patcher, Reflect, Mem, GameTypes). Patching hands on to Lib.Harmony.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using BepInEx.Configuration;
 using HarmonyLib;
@@ -131,22 +132,21 @@ namespace MelsaNex.ModCore.Tools
 
         public static bool TryGetMember(object o, string name, out object value)
         {
-            value = null;
-            var field = o?.GetType().GetField(name, Any);
-            var property = field == null ? o?.GetType().GetProperty(name, Any) : null;
-            if (field == null && property == null) return false;
-            value = field != null ? field.GetValue(o) : property.GetValue(o);
-            return true;
+            var member = Member(o, name);
+            value = member is FieldInfo f ? f.GetValue(o) : (member as PropertyInfo)?.GetValue(o);
+            return member != null;
         }
 
         public static bool TrySetMember(object o, string name, object value)
         {
-            var field = o?.GetType().GetField(name, Any);
-            var property = field == null ? o?.GetType().GetProperty(name, Any) : null;
-            if (field != null) field.SetValue(o, Convert.ChangeType(value, field.FieldType));
-            else if (property != null) property.SetValue(o, Convert.ChangeType(value, property.PropertyType));
-            return field != null || property != null;
+            var member = Member(o, name);
+            if (member is FieldInfo f) f.SetValue(o, Convert.ChangeType(value, f.FieldType));
+            else (member as PropertyInfo)?.SetValue(o, Convert.ChangeType(value, ((PropertyInfo)member).PropertyType));
+            return member != null;
         }
+
+        private static MemberInfo Member(object o, string name)
+            => o?.GetType().GetMember(name, Any).FirstOrDefault(m => m is FieldInfo or PropertyInfo);
 
         public static object Call(object o, string method) => o.GetType().GetMethod(method, Any, Type.EmptyTypes).Invoke(o, null);
     }

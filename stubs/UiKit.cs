@@ -2,7 +2,6 @@
 // kept as a plain tree of elements that stubs/Host prints and clicks.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using MelsaNex.UiKit.Custom;
 using MelsaNex.UiKit.Native;
@@ -13,21 +12,20 @@ namespace MelsaNex.UiKit
     {
         public string Label = "";
         public bool Visible = true;
+        public bool Inline; // prints its children on its own line
         public Action OnClick;
         public readonly List<UiElement> Children = new();
 
-        public virtual string Describe() => Label;
+        public virtual string Describe() => Inline ? string.Join(" ", Children.Select(c => c.Describe())) : Label;
 
-        // This element and every visible one below it, depth first.
-        public IEnumerable<UiElement> Tree()
-            => Visible ? Children.SelectMany(c => c.Tree()).Prepend(this) : Enumerable.Empty<UiElement>();
+        // This element and every visible one below it.
+        public IEnumerable<UiElement> Tree() => Visible ? Children.SelectMany(c => c.Tree()).Prepend(this) : [];
 
         public void Print(Action<string> write, string indent)
         {
             if (!Visible) return;
             foreach (var line in Describe().Split('\n', StringSplitOptions.RemoveEmptyEntries)) write(indent + line);
-            if (this is UiContainer { Inline: true }) return;
-            foreach (var child in Children) child.Print(write, indent + "  ");
+            if (!Inline) foreach (var child in Children) child.Print(write, indent + "  ");
         }
 
         protected T Add<T>(T element) where T : UiElement
@@ -46,24 +44,13 @@ namespace MelsaNex.UiKit
     {
         private bool _selected;
 
-        public UiButton Selected(bool on)
-        {
-            _selected = on;
-            return this;
-        }
-
+        public UiButton Selected(bool on) { _selected = on; return this; }
         public UiButton FillWidth() => this;
-
         public override string Describe() => "[" + Label + (_selected ? "*" : "") + "]";
     }
 
     public class UiContainer : UiElement
     {
-        internal bool Inline; // a row prints its children on one line
-
-        public override string Describe()
-            => Inline ? string.Join(" ", Children.Where(c => c.Visible).Select(c => c.Describe())) : Label;
-
         public UiContainer Row(Action<UiContainer> build) => Build(new UiContainer { Inline = true }, build);
         public UiScroll Scroll(Action<UiScroll> build) => Build(new UiScroll(), build);
         public UiButton Button(string text, Action onClick) => Add(new UiButton { Label = text, OnClick = onClick });
@@ -73,8 +60,7 @@ namespace MelsaNex.UiKit
 
         private T Build<T>(T container, Action<T> build) where T : UiContainer
         {
-            Add(container);
-            build(container);
+            build(Add(container));
             return container;
         }
     }
@@ -92,13 +78,7 @@ namespace MelsaNex.UiKit
         private Action _onClose;
 
         public UiContainer Body => this;
-
-        public UiWindow Title(string title)
-        {
-            Label = title;
-            return this;
-        }
-
+        public UiWindow Title(string title) { Label = "window: " + title; return this; }
         public UiWindow Size(int width, int height) => this;
         public UiWindow Position(int x, int y) => this;
         public UiWindow Draggable() => this;
@@ -106,8 +86,6 @@ namespace MelsaNex.UiKit
         public UiWindow Fullscreenable() => this;
         public UiWindow FullscreenButton() => this;
         public void OnClose(Action onClose) => _onClose = onClose;
-
-        public override string Describe() => "window: " + Label;
 
         public void Close()
         {
@@ -119,11 +97,11 @@ namespace MelsaNex.UiKit
     // What the game shows: its top bar, the open windows, and its settings page while that is open.
     public static class Screen
     {
-        public static readonly UiContainer TopBar = new() { Label = "top bar:" };
+        public static readonly UiElement TopBar = new() { Label = "top bar:" };
         public static readonly List<UiWindow> Windows = new();
-        public static UiContainer Settings;
+        public static UiElement Settings;
 
-        public static IEnumerable<UiElement> Roots => new UiElement[] { TopBar }.Concat(Windows).Append(Settings).Where(r => r != null);
+        public static IEnumerable<UiElement> Roots => Windows.Prepend(TopBar).Append(Settings).Where(r => r != null);
     }
 
     public sealed class UiScope
@@ -131,9 +109,7 @@ namespace MelsaNex.UiKit
         private static bool _ready;
         private static event Action Ready;
 
-        public UiScope(string id)
-        {
-        }
+        public UiScope(string id) { }
 
         public NativeUi Native { get; } = new();
         public CustomUi Custom { get; } = new();
@@ -145,12 +121,11 @@ namespace MelsaNex.UiKit
             else Ready += () => action(this);
         }
 
-        // The game's UI has been built.
+        // The game has built its UI.
         public static void GameReady()
         {
             _ready = true;
             Ready?.Invoke();
-            Ready = null;
         }
     }
 }
@@ -179,6 +154,7 @@ namespace MelsaNex.UiKit.Native
 
     public sealed class TopBar
     {
+        // The host names a button by its tooltip.
         public TopBarButtonHandle AddIconButton(string icon, string tooltip, Action onClick, int order)
         {
             var button = new TopBarButtonHandle { Label = tooltip, OnClick = onClick };
@@ -187,7 +163,6 @@ namespace MelsaNex.UiKit.Native
         }
     }
 
-    // A top-bar button shows its icon; the host names it by its tooltip.
     public sealed class TopBarButtonHandle : UiButton
     {
         public void SetTooltip(string tooltip) => Label = tooltip;
@@ -205,53 +180,43 @@ namespace MelsaNex.UiKit.Native
         public Action<SettingsBlockHandle> Build;
     }
 
-    public sealed class SettingsBlockHandle : UiContainer
+    public sealed class SettingsBlockHandle : UiElement
     {
         public UiSlider AddSlider(string label, float min, float max, float value, Action<float> onChange, string format, bool wholeNumbers)
-            => Add(new UiSlider { Label = label, Min = min, Max = max, Value = value, OnChange = onChange });
+            => Add(new UiSlider { Label = label, Max = max, Value = value, OnChange = onChange });
 
         public void AddInfo(string text) => Add(new UiText { Label = text });
 
         public void AddButton(string label, string buttonText, Action onClick)
-            => Add(new UiContainer { Inline = true }).Children.AddRange(new UiElement[] { new UiText { Label = label }, new UiButton { Label = buttonText, OnClick = onClick } });
+            => Add(new UiElement { Inline = true }).Children.AddRange([new UiText { Label = label }, new UiButton { Label = buttonText, OnClick = onClick }]);
     }
 
     public sealed class UiSlider : UiElement
     {
-        internal float Min, Max, Value;
-        internal Action<float> OnChange;
+        public float Max, Value;
+        public Action<float> OnChange;
 
         public void SetValue(float value) => Value = value;
-
-        // The player drags the slider.
-        public void Slide(float value)
-        {
-            Value = Math.Clamp(value, Min, Max);
-            OnChange(Value);
-        }
-
-        public override string Describe() => string.Format(CultureInfo.InvariantCulture, "{0}: {1} ({2}..{3})", Label, Value, Min, Max);
+        public override string Describe() => $"{Label}: {Value} (0..{Max})";
     }
 
     public sealed class NativeSettings
     {
         private static readonly List<SettingsBlockSpec> Blocks = new();
-        private static SettingsPage? _open;
 
-        // A block with the same id replaces the one before it; an open page is built again.
+        // A block replaces the one with its id; an open page is built again.
         public void Add(SettingsBlockSpec spec)
         {
             Blocks.RemoveAll(b => b.Id == spec.Id);
             Blocks.Add(spec);
-            if (_open is { } page) Open(page);
+            if (Screen.Settings != null) Open();
         }
 
-        // The player opens the settings page: each of its blocks is built afresh.
-        public static void Open(SettingsPage page)
+        // The player opens the Gameplay page: each of its blocks is built afresh.
+        public static void Open()
         {
-            _open = page;
-            Screen.Settings = new UiContainer { Label = "settings: " + page };
-            foreach (var spec in Blocks.Where(b => b.Page == page).OrderBy(b => b.Order))
+            Screen.Settings = new UiElement { Label = "settings:" };
+            foreach (var spec in Blocks.Where(b => b.Page == SettingsPage.Gameplay).OrderBy(b => b.Order))
             {
                 var block = new SettingsBlockHandle { Label = spec.Title };
                 spec.Build(block);

@@ -37,15 +37,11 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
     }
 
-    public class Behaviour : Component
+    public class MonoBehaviour : Component
     {
     }
 
-    public class MonoBehaviour : Behaviour
-    {
-    }
-
-    public sealed class CanvasGroup : Behaviour
+    public sealed class CanvasGroup : Component
     {
         public float alpha = 1f;
         public bool blocksRaycasts = true;
@@ -94,15 +90,7 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x, y, width, height;
-
-        public Rect(float x, float y, float width, float height)
-        {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
-        }
+        public Rect(float x, float y, float width, float height) { }
     }
 
     public enum FilterMode { Point, Bilinear }
@@ -131,34 +119,22 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : base(width, height)
-        {
-        }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : base(width, height) { }
 
         public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
 
         public void SetPixels32(Color32[] colors) => colors.CopyTo(Pixels, 0);
 
-        // Copies from RenderTexture.active into this texture at (destX, destY).
-        public void ReadPixels(Rect source, int destX, int destY)
-        {
-            var from = RenderTexture.active;
-            for (var y = 0; y < (int)source.height; y++)
-                for (var x = 0; x < (int)source.width; x++)
-                    Pixels[(destY + y) * width + destX + x] = from.Pixels[((int)source.y + y) * from.width + (int)source.x + x];
-        }
+        // Copies the whole of RenderTexture.active, the only read that the plug-in makes.
+        public void ReadPixels(Rect source, int destX, int destY) => RenderTexture.active.Pixels.CopyTo(Pixels, 0);
 
         // Nothing is uploaded here: the pixels stay in memory.
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-        }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
     public sealed class RenderTexture : Texture
     {
-        private RenderTexture(int width, int height) : base(width, height)
-        {
-        }
+        private RenderTexture(int width, int height) : base(width, height) { }
 
         public static RenderTexture active { get; set; }
 

@@ -2,7 +2,6 @@
 // step of the game's or the player's part for each command line read from standard input.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -74,11 +73,13 @@ namespace Host
                 case "hover": Build.tilePointer.selection = int.Parse(arg); break;
                 case "buildmode": if (arg == "on") Build.OnEnable(); else Build.OnDisable(); break;
                 case "key": ModCore.Hotkeys.Press(arg); break;
-                case "settings": NativeSettings.Open(SettingsPage.Gameplay); break;
+                case "settings": NativeSettings.Open(); break;
                 case "slide":
-                    Screen.Roots.SelectMany(r => r.Tree()).OfType<UiSlider>().First(s => s.Label == rest).Slide(float.Parse(last, CultureInfo.InvariantCulture));
+                    var slider = Shown().OfType<UiSlider>().First(s => s.Label == rest);
+                    slider.SetValue(int.Parse(last));
+                    slider.OnChange(slider.Value);
                     break;
-                case "click": Screen.Roots.SelectMany(r => r.Tree()).First(e => e.OnClick != null && e.Label == arg).OnClick(); break;
+                case "click": Shown().First(e => e.OnClick != null && e.Label == arg).OnClick(); break;
                 case "config": _plugin.Config[rest].SetSerializedValue(last); break;
                 case "lang": ModCore.Texts.SetLanguage(arg); break;
                 case "show": Show(output); break;
@@ -101,14 +102,9 @@ namespace Host
             for (var i = 0; i < 2; i++) new PlayerSummary().OnEnable();
             if (_colors != null) return; // the players' colours are loaded once
             _colors = new PlayerColors();
-            var palettes = new[]
+            foreach (var rgb in new[] { "230,40,40 120,10,10", "200,100,50 40,40,230", "40,200,60 250,250,0" })
             {
-                new Color32[] { new(230, 40, 40, 255), new(120, 10, 10, 255), new(255, 255, 255, 0) },
-                new Color32[] { new(200, 100, 50, 255), new(40, 40, 230, 128), new(0, 0, 0, 255) },
-                new Color32[] { new(40, 200, 60, 255), new(250, 250, 0, 255), new(10, 20, 30, 64) },
-            };
-            foreach (var pixels in palettes)
-            {
+                var pixels = rgb.Split(' ').Select(p => p.Split(',').Select(byte.Parse).ToArray()).Select(c => new Color32(c[0], c[1], c[2], 200)).ToArray();
                 var palette = new Texture2D(pixels.Length, 1, TextureFormat.RGBA32, false);
                 palette.SetPixels32(pixels);
                 _colors.Colors.Add(new PlayerColor { CustomColorPalette = palette });
@@ -123,6 +119,8 @@ namespace Host
             if (chat) _chat.Add(message);
             else _log.Add(message);
         }
+
+        private static IEnumerable<UiElement> Shown() => Screen.Roots.SelectMany(r => r.Tree());
 
         private static IEnumerable<PlayerSummary> Summaries() => Resources.FindObjectsOfTypeAll<PlayerSummary>();
 
