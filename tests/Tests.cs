@@ -154,8 +154,9 @@ namespace MelsaNex.Tweaks.Tests
             Assert.Contains("1", OnFire());
             var errors = new StringWriter();
             Console.SetError(errors);
+            var burning = OnFire();
             Run("hover -1", "key X");
-            Assert.Equal(2, OnFire().Length);
+            Assert.Equal(burning, OnFire());
             Assert.Empty(errors.ToString());
             Assert.Contains("build tool: build", Run("buildmode on", "buildmode off", "key Q", "show"));
         }
