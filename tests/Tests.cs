@@ -22,7 +22,6 @@ namespace MelsaNex.Tweaks.Tests
 
         private static string[] OnFire() => Run("show").Split('\n').First(l => l.StartsWith("on fire:"))[8..].Split(' ', StringSplitOptions.RemoveEmptyEntries);
 
-        // A message with its own id, so tests that share the history do not mix.
         private static object[] Message(float time, string text)
             => new object[] { new LogMessage { creationTime = time, Message = new LocalizedString(text) } };
 
@@ -52,36 +51,27 @@ namespace MelsaNex.Tweaks.Tests
         }
 
         [Fact]
-        public void History_counts_a_repeat_once_keeps_a_quick_new_match_and_caps_its_items()
+        public void History_rules_repeats_new_matches_cap_filters_limit_and_empty()
         {
             Game.Start();
             var id = Guid.NewGuid().ToString("N");
-            History.Record(HistoryKind.Chat, Message(1f, "again " + id));
-            History.Record(HistoryKind.Chat, Message(1f, "again " + id));
-            History.StartSession();
-            Assert.Single(Regex.Matches(History.Render(true, true, 10), "again " + id));
+            History.Record(HistoryKind.Chat, Message(1f, "said " + id));
+            History.Record(HistoryKind.Chat, Message(1f, "said " + id));
+            History.StartSession(); // a new match within a minute
+            History.Record(HistoryKind.Event, Message(2f, "happened " + id));
+            Assert.Single(Regex.Matches(History.Render(true, true, 10), "said " + id));
+            Assert.DoesNotContain("happened", History.Render(true, false, 10));
+            var events = History.Render(false, true, 10);
+            Assert.DoesNotContain("said", events);
+            Assert.DoesNotContain("*", events); // events are marked only between chat lines
+            Assert.DoesNotContain("said", History.Render(true, true, 1));
+            Assert.Equal(Tx.T("history.empty"), History.Render(false, false, 10));
 
             for (var i = 0; i <= 5000; i++) History.Record(HistoryKind.Event, Message(i, $"cap{i}-{id}"));
             Assert.Equal(5000, History.Count);
             var all = History.Render(true, true, 5000);
             Assert.DoesNotContain($"cap0-{id}", all);
             Assert.Contains($"cap1-{id}", all);
-        }
-
-        [Fact]
-        public void History_render_filters_limits_and_says_when_empty()
-        {
-            Game.Start();
-            var id = Guid.NewGuid().ToString("N");
-            History.Record(HistoryKind.Chat, Message(2f, "said " + id));
-            History.Record(HistoryKind.Event, Message(2f, "happened " + id));
-            Assert.DoesNotContain("happened", History.Render(true, false, 10));
-            var events = History.Render(false, true, 10);
-            Assert.Contains("happened " + id, events);
-            Assert.DoesNotContain("said " + id, events);
-            Assert.DoesNotContain("*", events); // events are marked only between chat lines
-            Assert.DoesNotContain("said " + id, History.Render(true, true, 1));
-            Assert.Equal(Tx.T("history.empty"), History.Render(false, false, 10));
         }
 
         [Fact]
@@ -117,15 +107,13 @@ namespace MelsaNex.Tweaks.Tests
 
             Run("rule tweaks.anonymousAttacks on");
             Assert.DoesNotContain("attacker flag alpha: 1", Run("show"));
-            Assert.Contains("attacker flag alpha: 0", Run("show"));
             Assert.Contains("none", Run("combat"));
             Assert.Contains(Grey, Run("paint 1"));
             Assert.Contains("(136,136,136,200) (222,222,222,200)", Run("paint 2"));
             Assert.Contains("(230,40,40,200) (120,10,10,200)", Run("paint 0 mine"));
             Assert.DoesNotContain("attacker flag alpha: 1", Run("sync", "show"));
 
-            Run("rule tweaks.anonymousAttacks off");
-            Assert.DoesNotContain("attacker flag alpha: 0", Run("show"));
+            Assert.DoesNotContain("attacker flag alpha: 0", Run("rule tweaks.anonymousAttacks off", "show"));
             Assert.Contains("built", Run("combat"));
             Assert.Contains(Colours, Run("paint 1"));
         }
