@@ -30,7 +30,11 @@ namespace Host
         public static void Main()
         {
             Start();
-            for (var line = Console.ReadLine(); line != null; line = Console.ReadLine()) Console.Write(Run(line));
+            for (var line = Console.ReadLine(); line != null; line = Console.ReadLine())
+            {
+                try { Console.Write(Run(line)); }
+                catch (Exception e) { Console.WriteLine("error: " + e.Message); } // a mistyped command, or one before its match
+            }
         }
 
         // Loads the plug-in once, as the loader does, and then tells UiKit that the game's UI is ready.
