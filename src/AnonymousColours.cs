@@ -78,8 +78,7 @@ namespace MelsaNex.Tweaks
             // CPU-side copy.
             copy.Apply(false, true);
 
-            // Only one grey texture is alive at a time.
-            if (_grey != null) UnityEngine.Object.Destroy(_grey);
+            // The previous grey is not destroyed: models painted with it still show it.
             _grey = copy;
             _greyOf = source.Pointer;
             return _grey;

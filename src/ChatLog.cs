@@ -74,9 +74,9 @@ namespace MelsaNex.Tweaks
                 // Without a message prefab, nothing is written and no originals are captured.
                 if (!Reflect.TryGetMember(ui, "messagePrefab", out var prefab) || prefab == null) return;
 
-                var key = Mem.PtrOf(ui);
-                // Originals are captured once per UI, before the first write, so they never hold
-                // values set here.
+                // Keyed by the prefab, which every match's UI shares: a later UI would find its
+                // duration already changed. Captured before the first write, so never values set here.
+                var key = Mem.PtrOf(prefab);
                 if (!Originals.TryGetValue(key, out var original))
                 {
                     Reflect.TryGetMember(ui, "maximumMessages", out var lines0);

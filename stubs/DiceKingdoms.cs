@@ -30,10 +30,12 @@ namespace DiceKingdoms.Interface
         public float displayDuration;
     }
 
+    // The message prefabs are assets that every match's UI shares.
     public sealed class ChatInterface : MonoBehaviour
     {
+        private static readonly MessageUI Prefab = new() { displayDuration = 10f };
         public int maximumMessages = 5;
-        public MessageUI messagePrefab = new() { displayDuration = 10f };
+        public MessageUI messagePrefab = Prefab;
 
         [MethodImpl(MethodImplOptions.NoInlining)] public void Awake() { }
         [MethodImpl(MethodImplOptions.NoInlining)] public void OnEnable() { }
@@ -42,8 +44,9 @@ namespace DiceKingdoms.Interface
 
     public sealed class LogInterface : MonoBehaviour
     {
+        private static readonly MessageUI Prefab = new() { displayDuration = 6f };
         public int maximumMessages = 8;
-        public MessageUI messagePrefab = new() { displayDuration = 6f };
+        public MessageUI messagePrefab = Prefab;
 
         [MethodImpl(MethodImplOptions.NoInlining)] public void OnEnable() { }
         [MethodImpl(MethodImplOptions.NoInlining)] public void Add(LogMessage message) { }

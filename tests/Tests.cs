@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using DiceKingdoms.Game;
 using DiceKingdoms.Interface;
 using Host;
+using UnityEngine;
 using Xunit;
 
 // The plug-in and its patches are process-wide, so the tests run one at a time.
@@ -94,6 +96,8 @@ namespace MelsaNex.Tweaks.Tests
         {
             Assert.Contains("chat: 12 lines", Run("config ChatLog.ChatLines 12", "match", "show"));
             Assert.Contains("chat: 5 lines", Run("config ChatLog.ChatLines 0", "show"));
+            Run("config ChatLog.ChatSeconds 20", "match"); // the new UI shares the changed message prefab
+            Assert.Contains("chat: 5 lines, 10 s", Run("config ChatLog.ChatSeconds 0", "show"));
         }
 
         [Fact]
@@ -125,6 +129,10 @@ namespace MelsaNex.Tweaks.Tests
             var first = Run("paint 1");
             Assert.NotEqual(first, Run("paint 2"));
             Assert.Equal(first, Run("paint 1"));
+            var model = new ColoredPaperOverrides();
+            model.SetColorPalette(Resources.FindObjectsOfTypeAll<PlayerColors>()[0].Colors[1].CustomColorPalette);
+            Run("paint 2");
+            Assert.True(model.palette != null); // the first player's grey stays alive
             Run("rule tweaks.anonymousAttacks off");
         }
 
