@@ -7,9 +7,10 @@ using MelsaNex.UiKit;
 
 namespace MelsaNex.Tweaks
 {
-    [BepInPlugin("org.melsanex.dicekingdoms.tweaks", "Tweaks", "1.0.0")]
+    [BepInPlugin(Id, "Tweaks", "1.0.0")]
     public sealed class Plugin : BasePlugin
     {
+        private const string Id = "org.melsanex.dicekingdoms.tweaks";
         private static ConfigEntry<bool> _enabled;
 
         internal static ManualLogSource L { get; private set; }
@@ -30,8 +31,8 @@ namespace MelsaNex.Tweaks
             };
             Options.Bind(Config);
 
-            var patcher = new Patcher("org.melsanex.dicekingdoms.tweaks");
-            var ui = new UiScope("org.melsanex.dicekingdoms.tweaks");
+            var patcher = new Patcher(Id);
+            var ui = new UiScope(Id);
             AnonymousAttacks.Install(patcher);
             AnonymousColours.Install(patcher);
             BuildHotkeys.Install(Config, patcher);
