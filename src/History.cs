@@ -88,7 +88,7 @@ namespace MelsaNex.Tweaks
         /// kind shifted up to bit 40.
         /// </summary>
         private static long KeyOf(HistoryKind kind, float time, string text)
-            => ((long)(time * 1000f) * 397L) ^ text.GetHashCode() ^ ((long)(int)kind << 40);
+            => ((long)(time * 1000f) * 397L) ^ text.GetHashCode() ^ ((long)kind << 40);
 
         /// <summary>
         /// Walks back from the newest item to collect up to max matching items, then reverses them

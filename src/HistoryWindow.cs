@@ -60,17 +60,15 @@ namespace MelsaNex.Tweaks
                 // Clearing _text turns Redraw into a no-op until a window is open again.
                 w.OnClose(() => { _window = null; _status = null; _text = null; _scroll = null; });
 
-                var row = w.Body.Row(row =>
+                w.Body.Row(row =>
                 {
                     _all    = row.Button(Tx.T("history.all"), () => Filter(true, true))?.FillWidth();
                     _chat   = row.Button(Tx.T("history.chat"), () => Filter(true, false))?.FillWidth();
                     _events = row.Button(Tx.T("history.events"), () => Filter(false, true))?.FillWidth();
                     row.Button(Tx.T("history.save"), Save)?.FillWidth();
-                });
-                row?.Height(36);
+                })?.Height(36);
 
-                var scroll = w.Body.Scroll(s => _text = s.Paragraph(""));
-                _scroll = scroll?.FillWidth().FillHeight();
+                _scroll = w.Body.Scroll(s => _text = s.Paragraph(""))?.FillWidth().FillHeight();
 
                 _status = w.Body.Text("");
             });
