@@ -19,12 +19,15 @@ namespace MelsaNex.Tweaks
             return _texts.TryGetValue(key, out var text) ? string.Format(CultureInfo.CurrentCulture, text, args) : key;
         }
 
-        // Adds the block to the game's settings once its UI is ready, and again with fresh texts
-        // whenever the language changes.
+        // Adds the block to the game's settings once its UI is ready, and from then on again with
+        // fresh texts whenever the language changes.
         internal static void Block(UiScope ui, Func<SettingsBlockSpec> spec)
         {
-            ui.WhenReady(s => s.Native.Settings.Add(spec()));
-            ModCore.ModCore.Texts.LanguageChanged += () => ui.Native.Settings.Add(spec());
+            ui.WhenReady(s =>
+            {
+                s.Native.Settings.Add(spec());
+                ModCore.ModCore.Texts.LanguageChanged += () => s.Native.Settings.Add(spec());
+            });
         }
 
         private static Dictionary<string, string> Load()
