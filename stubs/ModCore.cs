@@ -141,7 +141,7 @@ namespace MelsaNex.ModCore.Tools
         {
             var member = Member(o, name);
             if (member is FieldInfo f) f.SetValue(o, Convert.ChangeType(value, f.FieldType));
-            else (member as PropertyInfo)?.SetValue(o, Convert.ChangeType(value, ((PropertyInfo)member).PropertyType));
+            else if (member is PropertyInfo p) p.SetValue(o, Convert.ChangeType(value, p.PropertyType));
             return member != null;
         }
 
