@@ -148,11 +148,13 @@ namespace MelsaNex.Tweaks.Tests
             Assert.DoesNotContain("1", OnFire());
             Run("config BuildKeys.BurnCastle true", "key X");
             Assert.Contains("1", OnFire());
+            var stderr = Console.Error;
             var errors = new StringWriter();
             Console.SetError(errors);
             var burning = OnFire();
             Run("hover -1", "key X");
             Assert.Equal(burning, OnFire());
+            Console.SetError(stderr);
             Assert.Empty(errors.ToString());
             Assert.Contains("build tool: build", Run("buildmode on", "buildmode off", "key Q", "show"));
         }
